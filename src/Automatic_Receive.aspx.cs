@@ -1,0 +1,219 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+using System.Text;
+using System.IO;
+using System.Xml;
+
+namespace Automtatic_Receive
+{
+    public class InboxReceiver : System.Web.UI.Page
+    {
+        protected HtmlForm form1;
+        protected Label Label1;
+        protected Label Label2;
+        protected TextBox txtsendernumber;
+        protected Label Label3;
+        protected TextBox txtMessage;
+        protected Label lblError;
+
+        protected void Page_Load(object sender, EventArgs e)
+        {          
+            String strXml = "";
+            String strState = String.Empty;
+            String strDestAddr = "";
+            String strOrigAddr = "";
+            String strMessage = "";
+            try
+            {
+                StreamReader sr = new System.IO.StreamReader(Request.InputStream);
+                strXml = sr.ReadToEnd();
+
+                XmlReaderSettings settings = new XmlReaderSettings();
+                settings.XmlResolver = null;
+                settings.ProhibitDtd = false;
+                settings.MaxCharactersFromEntities = 10000000;
+                XmlReader reader = XmlReader.Create(new StringReader(strXml), settings);
+                try
+                {
+                    while (reader.Read())
+                    {
+                        switch (reader.NodeType)
+                        {
+                            case XmlNodeType.Element:
+                                strState = reader.Name;
+                                if (strState == "destAddrNbr")
+                                {
+                                    strDestAddr = reader.Value;
+                                }
+                                if (strState == "origAddr")
+                                {
+                                    strOrigAddr = reader.Value;
+                                }
+                                if (strState == "message")
+                                {
+                                    strMessage = reader.Value;
+                                }
+                                break;
+
+                            case XmlNodeType.Text:
+                                if (strState == "destAddrNbr")
+                                {
+                                    strDestAddr = reader.Value;
+                                }
+                                else if (strState == "origAddr")
+                                {
+                                    strOrigAddr = reader.Value;
+                                }
+                                else if (strState == "message")
+                                {
+                                    strMessage = reader.Value;
+                                }
+                                break;
+
+                            case XmlNodeType.CDATA:
+                                if (strState == "origAddr")
+                                {
+                                    strOrigAddr = reader.Value;
+                                }
+                                if (strState == "message")
+                                {
+                                    strMessage = reader.Value;
+                                }
+                                break;
+                        }
+                    }
+                }
+                catch (Exception em)
+                {
+                    return;
+                }
+                try
+                {
+                    if (strDestAddr.Trim() != string.Empty)
+                    {
+                        if (strDestAddr.Substring(0, 2) == "98")
+                        {
+                            strDestAddr = strDestAddr.Remove(0, 2);
+                        }
+                        if (strDestAddr.Substring(0, 3) == "+98")
+                        {
+                            strDestAddr = strDestAddr.Remove(0, 3);
+                        }
+                        if (strDestAddr.Substring(0, 3) == "098")
+                        {
+                            strDestAddr = strDestAddr.Remove(0, 3);
+                        }
+                        if (strDestAddr.Substring(0, 4) == "0098")
+                        {
+                            strDestAddr = strDestAddr.Remove(0, 4);
+                        }
+                    }
+                    else
+                    {
+                        lblError.Text = "فيلد شماره گيرنده خالي است";
+                        return;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    lblError.Text = ex.Message;
+                    return;
+                }
+                try
+                {
+                    if (strOrigAddr.Trim() != string.Empty)
+                    {
+                        if (strOrigAddr.Substring(0, 2) == "98")
+                        {
+                            strOrigAddr = "0" + strOrigAddr.Remove(0, 2);
+                        }
+                        if (strOrigAddr.Substring(0, 3) == "+98")
+                        {
+                            strOrigAddr = "0" + strOrigAddr.Remove(0, 3);
+                        }
+                        if (strOrigAddr.Substring(0, 3) == "098")
+                        {
+                            strOrigAddr = "0" + strOrigAddr.Remove(0, 3);
+                        }
+                        if (strOrigAddr.Substring(0, 4) == "0098")
+                        {
+                            strOrigAddr = "0" + strOrigAddr.Remove(0, 4);
+                        }
+                    }
+                    else
+                    {
+                        lblError.Text = "فيلد شماره فرستنده خالي است";
+                    }
+                }
+                catch (Exception ex)
+                {
+                    lblError.Text = ex.Message;
+                    return;
+                }
+                try
+                {
+                    if (strXml.IndexOf("binary=") != -1)
+                    {
+                        Int32 intPos = strXml.IndexOf("binary=") + 8;
+                        String strbinaryValue = strXml.Substring(intPos, 1);
+                        if (strbinaryValue == "f")
+                        {
+                            blnLang = false;
+                        }
+                        else if (strbinaryValue == "t")
+                        {
+                            blnLang = true;
+                        }
+                    }
+                    if (blnLang == true)
+                    {
+                        strMessage = DecodeUCS2(strMessage);
+                    }
+                    txtsendernumber.Text = strOrigAddr;
+
+                    if (strMessage != "" && strMessage != " " & strMessage != "null" && strMessage.Trim() != string.Empty && strMessage != "(empty)" && strMessage != "⡥浰瑹)")
+                    {
+                        txtMessage.Text = strMessage;
+                    }
+                    else
+                        return;
+
+                }
+                catch (Exception ex)
+                {
+                    lblError.Text = ex.Message;
+                    return;
+                }
+
+
+
+
+            }
+
+            catch (Exception ex)
+            {
+                lblError.Text = ex.Message;
+            }
+        }
+        private bool blnLang = false;
+
+        public string DecodeUCS2(string Content)
+        {
+            string cleartext = Content;
+            StringBuilder b = new StringBuilder();
+            for (int i = 0; i < cleartext.Length; i = i + 4)
+            {
+                string mystr = cleartext.Substring(i, 4);
+                b.Append(Convert.ToChar(Convert.ToUInt32(mystr, 16)));
+
+            }
+            string cleartext2 = b.ToString();
+            return cleartext2;
+        }
+    }
+}
