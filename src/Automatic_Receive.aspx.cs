@@ -90,6 +90,7 @@ namespace Automtatic_Receive
                 }
                 catch (Exception em)
                 {
+                    lblError.Text = em.Message;
                     return;
                 }
                 try
