@@ -97,19 +97,19 @@ namespace Automtatic_Receive
                 {
                     if (strDestAddr.Trim() != string.Empty)
                     {
-                        if (strDestAddr.Substring(0, 2) == "98")
+                        if (strDestAddr.StartsWith("98", StringComparison.Ordinal))
                         {
                             strDestAddr = strDestAddr.Remove(0, 2);
                         }
-                        if (strDestAddr.Substring(0, 3) == "+98")
+                        if (strDestAddr.StartsWith("+98", StringComparison.Ordinal))
                         {
                             strDestAddr = strDestAddr.Remove(0, 3);
                         }
-                        if (strDestAddr.Substring(0, 3) == "098")
+                        if (strDestAddr.StartsWith("098", StringComparison.Ordinal))
                         {
                             strDestAddr = strDestAddr.Remove(0, 3);
                         }
-                        if (strDestAddr.Substring(0, 4) == "0098")
+                        if (strDestAddr.StartsWith("0098", StringComparison.Ordinal))
                         {
                             strDestAddr = strDestAddr.Remove(0, 4);
                         }
@@ -129,19 +129,19 @@ namespace Automtatic_Receive
                 {
                     if (strOrigAddr.Trim() != string.Empty)
                     {
-                        if (strOrigAddr.Substring(0, 2) == "98")
+                        if (strOrigAddr.StartsWith("98", StringComparison.Ordinal))
                         {
                             strOrigAddr = "0" + strOrigAddr.Remove(0, 2);
                         }
-                        if (strOrigAddr.Substring(0, 3) == "+98")
+                        if (strOrigAddr.StartsWith("+98", StringComparison.Ordinal))
                         {
                             strOrigAddr = "0" + strOrigAddr.Remove(0, 3);
                         }
-                        if (strOrigAddr.Substring(0, 3) == "098")
+                        if (strOrigAddr.StartsWith("098", StringComparison.Ordinal))
                         {
                             strOrigAddr = "0" + strOrigAddr.Remove(0, 3);
                         }
-                        if (strOrigAddr.Substring(0, 4) == "0098")
+                        if (strOrigAddr.StartsWith("0098", StringComparison.Ordinal))
                         {
                             strOrigAddr = "0" + strOrigAddr.Remove(0, 4);
                         }
