@@ -28,6 +28,7 @@ namespace Automtatic_Receive
             String strDestAddr = "";
             String strOrigAddr = "";
             String strMessage = "";
+            String strBinary = "";
             try
             {
                 StreamReader sr = new System.IO.StreamReader(Request.InputStream);
@@ -57,6 +58,7 @@ namespace Automtatic_Receive
                                 if (strState == "message")
                                 {
                                     strMessage = reader.Value;
+                                    strBinary = reader.GetAttribute("binary") ?? "";
                                 }
                                 break;
 
@@ -158,10 +160,9 @@ namespace Automtatic_Receive
                 }
                 try
                 {
-                    if (strXml.IndexOf("binary=") != -1)
+                    if (strBinary != "")
                     {
-                        Int32 intPos = strXml.IndexOf("binary=") + 8;
-                        String strbinaryValue = strXml.Substring(intPos, 1);
+                        String strbinaryValue = strBinary.Substring(0, 1);
                         if (strbinaryValue == "f")
                         {
                             blnLang = false;
