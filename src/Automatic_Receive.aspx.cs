@@ -206,16 +206,14 @@ namespace Automtatic_Receive
 
         public string DecodeUCS2(string Content)
         {
-            string cleartext = Content;
             StringBuilder b = new StringBuilder();
-            for (int i = 0; i < cleartext.Length; i = i + 4)
+            for (int i = 0; i < Content.Length; i = i + 4)
             {
-                string mystr = cleartext.Substring(i, 4);
+                string mystr = Content.Substring(i, 4);
                 b.Append(Convert.ToChar(Convert.ToUInt32(mystr, 16)));
 
             }
-            string cleartext2 = b.ToString();
-            return cleartext2;
+            return b.ToString();
         }
     }
 }
