@@ -209,8 +209,8 @@ namespace Automtatic_Receive
             StringBuilder b = new StringBuilder();
             for (int i = 0; i < Content.Length; i = i + 4)
             {
-                string mystr = Content.Substring(i, 4);
-                b.Append(Convert.ToChar(Convert.ToUInt32(mystr, 16)));
+                string strHex = Content.Substring(i, 4);
+                b.Append(Convert.ToChar(Convert.ToUInt32(strHex, 16)));
 
             }
             return b.ToString();
